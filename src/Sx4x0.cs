@@ -294,7 +294,7 @@ namespace Mars.quariVia.Ps.Camera
         private const int expCompNum = 107;
         private const int expCompNum2 = 210;
         private const int shootingModeNum = 49;
-        private const int redEyeCorrNum = 216;
+        private const int redEyeCorrNum = 219;
         private const int redEyeLampNum = 216;
 
         public SX410(CameraInfo info, ParametersData pd)

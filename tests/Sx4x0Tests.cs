@@ -83,22 +83,28 @@ namespace Mars.quariVia.Ps.Camera.Tests
         }
 
         [Theory]
-        [InlineData("SX400", 149, 210, 107)]
-        [InlineData("SX410", 149, 107, 210)]
-        [InlineData("SX420", 157, 115, 218)]
-        public void SetParamWritesTheModelsPropcase(string model, uint isoNum, uint expCompNum, uint expCompNum2)
+        [InlineData("SX400", 149, 210, 107, 219, 216)]
+        [InlineData("SX410", 149, 107, 210, 219, 216)]
+        [InlineData("SX420", 157, 115, 218, 224, 227)]
+        public void SetParamWritesTheModelsPropcase(string model, uint isoNum, uint expCompNum, uint expCompNum2, uint redEyeCorrNum, uint redEyeLampNum)
         {
             CameraConnection camera = new CameraConnection();
             CamBase cam = Create(model, camera);
             cam.Parameters.ISOSpeed_Camera = 800;
             cam.Parameters.ExpComp_Camera = -64;
+            cam.Parameters.RedEyeCorr_Camera = 1;
+            cam.Parameters.RedEyeLamp_Camera = 0;
 
             cam.setParam(ParametersData.ParametersId.ISOSpeed_id);
             cam.setParam(ParametersData.ParametersId.ExpComp_id);
+            cam.setParam(ParametersData.ParametersId.RedEyeComp_id);
+            cam.setParam(ParametersData.ParametersId.RedEyeLamp_id);
 
             Assert.Equal(800, camera.Propcases[isoNum]);
             Assert.Equal(-64, camera.Propcases[expCompNum]);
             Assert.Equal(-64, camera.Propcases[expCompNum2]);
+            Assert.Equal(1, camera.Propcases[redEyeCorrNum]);
+            Assert.Equal(0, camera.Propcases[redEyeLampNum]);
         }
 
         [Theory]
