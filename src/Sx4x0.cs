@@ -254,7 +254,7 @@ namespace Mars.quariVia.Ps.Camera
         {
             ushort nRspCode;
             IntPtr pWData = System.Runtime.InteropServices.Marshal.AllocHGlobal(20);
-            uint[] wparams = new uint[] { 0x82, param_id, val };
+            uint[] wparams = new uint[] { WritePropcaseCmd, param_id, val };
 
             int rc = PtpAction(
                 2, 0x9999,
@@ -538,7 +538,7 @@ namespace Mars.quariVia.Ps.Camera
         {
             ushort nRspCode;
             IntPtr pWData = System.Runtime.InteropServices.Marshal.AllocHGlobal(20);
-            uint[] wparams = new uint[] { 0x82, param_id, val };
+            uint[] wparams = new uint[] { WritePropcaseCmd, param_id, val };
 
             int rc = PtpAction(
                 2, 0x9999,
@@ -828,7 +828,7 @@ namespace Mars.quariVia.Ps.Camera
         {
             ushort nRspCode;
             IntPtr pWData = System.Runtime.InteropServices.Marshal.AllocHGlobal(20);
-            uint[] wparams = new uint[] { 0x82, param_id, val };
+            uint[] wparams = new uint[] { WritePropcaseCmd, param_id, val };
 
             int rc = PtpAction(
                 2, 0x9999,
