@@ -76,9 +76,9 @@ namespace Mars.quariVia.Ps.Camera
             return result;
         }
 
-        protected int readPropety(int propNum)
+        protected int readPropety(uint propNum)
         {
-            return runContFunc(new uint[] { ReadPropcaseCmd, (uint)propNum });
+            return runContFunc(new uint[] { ReadPropcaseCmd, propNum });
         }
 
         protected void writePropety(uint propNum, int val)
@@ -105,12 +105,12 @@ namespace Mars.quariVia.Ps.Camera
             uint flashManualOutput;
             GetFlashPowerPropNums(out flashAdjustMode, out flashManualOutput);
 
-            if (readPropety((int)flashAdjustMode) == 0)
+            if (readPropety(flashAdjustMode) == 0)
             {
                 return 0;
             }
 
-            return readPropety((int)flashManualOutput) + 1;
+            return readPropety(flashManualOutput) + 1;
         }
 
         protected void SetFlashPower()
